@@ -1,0 +1,27 @@
+using BepInEx;
+using HarmonyLib;
+using Belvodex.Hot;
+
+namespace Belvodex {
+    /// <summary>
+    /// An analogue day-night clock for the big map. This puts a hand over the
+    /// dial and turns it with `EnvMan.GetDayFraction`.
+    ///
+    /// Client only.
+    /// </summary>
+    [BepInPlugin("jdoe.mapclock", "Map Clock", "0.1.0")]
+    public class MapClockPlugin : BaseUnityPlugin {
+        /// <summary>
+        /// These must match the BepInPlugin attribute.
+        /// </summary>
+        public const string Id = "jdoe.mapclock";
+        public const string Number = "0.1.0";
+
+        void Awake() {
+            var host = new HotHost(Logger, new Harmony(Id), Number);
+            // Returns before anything is patched, so a server never runs the clock.
+            if (host.IsDedicatedServer) return;
+            Clock.Load(host);
+        }
+    }
+}
