@@ -132,7 +132,9 @@ public static class Clock {
         // The 2×2 size is replaced by LoadImage. The width and height are read only after loading.
         var texture = new Texture2D(2, 2, TextureFormat.RGBA32, true);
         // Passing true marks the texture as not readable once it has been uploaded.
-        ImageConversion.LoadImage(texture, host!.ReadAsset(file), true);
+        // LoadImage returns false for data that is not a PNG, and Picture throws then.
+        if (!ImageConversion.LoadImage(texture, host!.ReadAsset(file), true))
+            throw new InvalidOperationException($"{file} is not a PNG");
         var sprite = Sprite.Create(
             texture,
             new Rect(0, 0, texture.width, texture.height),
