@@ -12,25 +12,30 @@ using Xunit;
 public class ClockTests : IDisposable {
     readonly Minimap minimap = new GameObject("Minimap").AddComponent<Minimap>();
     readonly StringWriter console = new();
+    readonly TextWriter output = Console.Out;
+    readonly GraphicsDeviceType device = SystemInfo.graphicsDeviceType;
 
     public ClockTests() => Console.SetOut(console);
 
     public void Dispose() {
         Clock.Unload();
         new Harmony(MapClockPlugin.Id).UnpatchAll(MapClockPlugin.Id);
-        SystemInfo.graphicsDeviceType = GraphicsDeviceType.Vulkan;
+        SystemInfo.graphicsDeviceType = device;
         EnvMan.instance = null;
         ZRoutedRpc.instance = null;
-        Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+        Console.SetOut(output);
     }
 
     // Starts the plugin as the loader does, with the large map open at the given fraction of the day.
     RawImage Start(float fraction = 0.5f) {
         Chainloader.Load(typeof(MapClockPlugin).Assembly);
-        EnvMan.instance = new EnvMan { m_totalSeconds = fraction * 1200 };
+        var env = EnvMan.instance = new EnvMan();
+        env.m_totalSeconds = fraction * env.m_dayLengthSec;
         minimap.m_mode = Minimap.MapMode.Large;
-        return minimap.m_mapImageLarge = new GameObject("map", typeof(RectTransform)).AddComponent<RawImage>();
+        return minimap.m_mapImageLarge = NewMap();
     }
+
+    static RawImage NewMap() => new GameObject("map", typeof(RectTransform)).AddComponent<RawImage>();
 
     static RectTransform? Dial(RawImage map) => (RectTransform?)map.rectTransform.Find("bf_clock");
 
@@ -65,7 +70,7 @@ public class ClockTests : IDisposable {
         minimap.m_mode = Minimap.MapMode.Large;
         minimap.Update();
         UnityEngine.Object.Destroy(map.gameObject);
-        var next = minimap.m_mapImageLarge = new GameObject("map", typeof(RectTransform)).AddComponent<RawImage>();
+        var next = minimap.m_mapImageLarge = NewMap();
         minimap.Update();
         Assert.NotNull(Dial(next));
     }
