@@ -15,10 +15,10 @@ namespace Belvodex {
         /// These must match the BepInPlugin attribute.
         /// </summary>
         public const string Id = "jdoe.mapclock";
-        public const string Number = "0.1.0";
+        public const string Version = "0.1.0";
 
         void Awake() {
-            var host = new HotHost(Logger, new Harmony(Id), Number);
+            var host = new HotHost(Logger, new Harmony(Id), Version);
             // Returns before anything is patched, so a server never runs the clock.
             if (host.IsDedicatedServer) return;
             Clock.Load(host);
