@@ -9,10 +9,10 @@ namespace Belvodex {
     ///
     /// Client only.
     /// </summary>
-    [BepInPlugin("jdoe.mapclock", "Map Clock", "0.1.0")]
+    [BepInPlugin(Id, "Map Clock", Version)]
     public class MapClockPlugin : BaseUnityPlugin {
         /// <summary>
-        /// These must match the BepInPlugin attribute.
+        /// The id and version, also given to the BepInPlugin attribute.
         /// </summary>
         public const string Id = "jdoe.mapclock";
         public const string Version = "0.1.0";
